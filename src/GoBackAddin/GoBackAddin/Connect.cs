@@ -153,6 +153,51 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 		//---------------------------------------------------------------------
 		#region IDTExtensibility2 implementation
 		
+		/// <summary>Implements the OnConnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being loaded.</summary>
+		/// <param term='application'>Root object of the host application.</param>
+		/// <param term='connectMode'>Describes how the Add-in is being loaded.</param>
+		/// <param term='addInInst'>Object representing this Add-in.</param>
+		/// <param term='custom'>Array of parameters that are host application specific.</param>
+		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref System.Array custom)
+		{
+			_vsNet			=	(_DTE)application;
+			_addInInstance	=	(AddIn)addInInst;
+			_pm				=	new PositionManager(_vsNet);
+
+			if(connectMode == ext_ConnectMode.ext_cm_UISetup)
+			{
+				object[]	contextGUIDS	=	new object[] { };
+				int			disabledFlags	=	(int)vsCommandStatus.vsCommandStatusSupported + (int)vsCommandStatus.vsCommandStatusEnabled;
+				CommandBar	toolsBar		=	((CommandBars)_vsNet.CommandBars)["Tools"];
+
+				Command	command	=	_vsNet.Commands.AddNamedCommand(_addInInstance, COMMAND_PREVIOUS_LOCATION_SHORT_NAME, COMMAND_PREVIOUS_LOCATION_TEXT, COMMAND_PREVIOUS_LOCATION_DESCRIPTION, true, COMMAND_PREVIOUS_LOCATION_FACEID, ref contextGUIDS, disabledFlags);
+				command.AddControl(toolsBar, 1);
+				command	=	_vsNet.Commands.AddNamedCommand(_addInInstance, COMMAND_CHOOSE_LOCATION_SHORT_NAME, COMMAND_CHOOSE_LOCATION_TEXT, COMMAND_CHOOSE_LOCATION_DESCRIPTION, true, COMMAND_CHOOSE_LOCATION_FACEID, ref contextGUIDS, disabledFlags);
+				command.AddControl(toolsBar, 2);
+			}
+
+			// Hook the events of the commands whose results we intercept
+			for(int i = 0; i < _interceptCommandNames.Length; i++)
+			{
+				Command	command	=	_vsNet.Commands.Item(_interceptCommandNames[i], -1);
+				_commandEvents[i]	=	_vsNet.Events.get_CommandEvents(command.Guid, command.ID);
+				_commandEvents[i].BeforeExecute	+=	new _dispCommandEvents_BeforeExecuteEventHandler(BeforeExecute);
+				_commandEvents[i].AfterExecute	+=	new _dispCommandEvents_AfterExecuteEventHandler(AfterExecute);
+			}
+		}
+
+		/// <summary>Implements the OnDisconnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being unloaded.</summary>
+		/// <param term='disconnectMode'>Describes how the Add-in is being unloaded.</param>
+		/// <param term='custom'>Array of parameters that are host application specific.</param>
+		public void OnDisconnection(ext_DisconnectMode disconnectMode, ref System.Array custom)
+		{
+			foreach(EnvDTE.CommandEvents commandEvents in _commandEvents)
+			{
+				commandEvents.BeforeExecute	-=	new _dispCommandEvents_BeforeExecuteEventHandler(BeforeExecute);
+				commandEvents.AfterExecute	-=	new _dispCommandEvents_AfterExecuteEventHandler(AfterExecute);
+			}
+		}
+
 		/// <summary>Implements the OnAddInsUpdate method of the IDTExtensibility2 interface. Receives notification when the collection of Add-ins has changed.</summary>
 		/// <param term='custom'>Array of parameters that are host application specific.</param>
 		public void OnAddInsUpdate(ref System.Array custom)
