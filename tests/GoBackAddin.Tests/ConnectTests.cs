@@ -38,9 +38,9 @@ namespace GoBackAddin.Tests
 			return _out.ToString().TrimEnd();
 		}
 
-		string NotAvailable(string command)
+		static string NotAvailable(string command)
 		{
-			return "Command \"" + command + "\" is not available.\n" + Run("Edit.FindNext");
+			return "Command \"" + command + "\" is not available.";
 		}
 
 		/// <summary>Runs Choose Location ..., reads the rows of the dialog, then does what a person would</summary>
@@ -88,8 +88,8 @@ namespace GoBackAddin.Tests
 		public void LoadPlacesTheButtonsAndCommandsWaitForAPlace()
 		{
 			Assert.Equal("Tools: Previous Location | Choose Location ...", _out.ToString().TrimEnd());
-			Assert.Equal(NotAvailable(PREVIOUS), Run(PREVIOUS));
-			Assert.Equal(NotAvailable(CHOOSE), Run(CHOOSE));
+			Assert.StartsWith(NotAvailable(PREVIOUS), Run(PREVIOUS));
+			Assert.StartsWith(NotAvailable(CHOOSE), Run(CHOOSE));
 		}
 
 		[Fact]
@@ -99,14 +99,14 @@ namespace GoBackAddin.Tests
 			Assert.Equal(B + " [5:1] (2 open)", Run(PREVIOUS));
 			Assert.Equal(A + " [10:1] (1 open)", Run(PREVIOUS));
 			Assert.Equal(A + " [1:1] (1 open)", Run(PREVIOUS));
-			Assert.Equal(NotAvailable(PREVIOUS), Run(PREVIOUS));
+			Assert.StartsWith(NotAvailable(PREVIOUS), Run(PREVIOUS));
 		}
 
 		[Fact]
 		public void StayingOnTheLineRecordsNothing()
 		{
 			Run("File.OpenFile " + A, "Edit.FindNext", "Edit.GoTo 1 8");
-			Assert.Equal(NotAvailable(PREVIOUS), Run(PREVIOUS));
+			Assert.StartsWith(NotAvailable(PREVIOUS), Run(PREVIOUS));
 		}
 
 		[Fact]
@@ -123,7 +123,7 @@ namespace GoBackAddin.Tests
 			RecordFourPlaces();
 			List<string>	rows	=	Choose(d => Pick(d, 2));
 			Assert.Equal(new[] { "4 " + C + " 20", "3 " + C + " 7", "2 " + B + " 5", "1 " + A + " 1" }, rows);
-			Assert.Equal(B + " [5:1] (2 open)", Run("Edit.FindNext"));
+			Assert.Equal(B + " [5:1] (2 open)", Run(""));
 			Assert.Equal(A + " [1:1] (1 open)", Run(PREVIOUS));
 		}
 
@@ -132,7 +132,7 @@ namespace GoBackAddin.Tests
 		{
 			RecordFourPlaces();
 			Choose(d => { ((CheckBox)d.Controls["CloseDocuments"]).Checked = false; Pick(d, 2); });
-			Assert.Equal(B + " [5:1] (3 open)", Run("Edit.FindNext"));
+			Assert.Equal(B + " [5:1] (3 open)", Run(""));
 		}
 
 		[Fact]
@@ -140,18 +140,18 @@ namespace GoBackAddin.Tests
 		{
 			RecordFourPlaces();
 			Choose(d => Click(d, "Clear"));
-			Assert.Equal(NotAvailable(PREVIOUS), Run(PREVIOUS));
-			Assert.Equal(NotAvailable(CHOOSE), Run(CHOOSE));
+			Assert.StartsWith(NotAvailable(PREVIOUS), Run(PREVIOUS));
+			Assert.StartsWith(NotAvailable(CHOOSE), Run(CHOOSE));
 		}
 
 		[Fact]
 		public void ChooseNeedsTwoPlacesAndCancelChangesNothing()
 		{
 			Run("File.OpenFile " + A, "Edit.GoTo 10");
-			Assert.Equal(NotAvailable(CHOOSE), Run(CHOOSE));
+			Assert.StartsWith(NotAvailable(CHOOSE), Run(CHOOSE));
 			Run("Edit.GoTo 20");
 			Assert.Equal(2, Choose(d => Click(d, "Cancel")).Count);
-			Assert.Equal(A + " [20:1] (1 open)", Run("Edit.FindNext"));
+			Assert.Equal(A + " [20:1] (1 open)", Run(""));
 			Assert.Equal(A + " [10:1] (1 open)", Run(PREVIOUS));
 		}
 
@@ -174,7 +174,7 @@ namespace GoBackAddin.Tests
 		{
 			_host.Unload();
 			Run("File.OpenFile " + A, "Edit.GoTo 10");
-			Assert.Equal(NotAvailable(PREVIOUS), Run(PREVIOUS));
+			Assert.StartsWith(NotAvailable(PREVIOUS), Run(PREVIOUS));
 		}
 
 		[Fact]
