@@ -16,8 +16,9 @@ namespace VisualStudio
 	public class Host
 	{
 		const string	OPEN_FILE	=	"File.OpenFile";
-		/// File.OpenFile and the editor's commands that move the cursor
-		static readonly string[]	BUILT_IN_COMMANDS	=	{ OPEN_FILE, "Edit.GoToDefinition", "Edit.GoToDeclaration", "Edit.GoToReference", "Edit.GoTo",
+		const string	CLOSE_FILE	=	"File.Close";
+		/// File.OpenFile, File.Close and the editor's commands that move the cursor
+		static readonly string[]	BUILT_IN_COMMANDS	=	{ OPEN_FILE, CLOSE_FILE, "Edit.GoToDefinition", "Edit.GoToDeclaration", "Edit.GoToReference", "Edit.GoTo",
 			"Edit.GotoNextLocation", "Edit.GotoPreviousLocation", "Edit.PreviousBookmark", "Edit.NextBookmark",
 			"Edit.GoToBrace", "Edit.DocumentStart", "Edit.DocumentEnd", "Edit.FindNext" };
 
@@ -55,10 +56,13 @@ namespace VisualStudio
 		public object CommandBars { get { return Adapter.As<CommandBars>(_commandBars); } }
 		public int Count { get { return _documents.Count; } }
 
-		/// <summary>Gives the open document of that name, null when it is not open</summary>
+		/// <summary>Gives the open document of that name; as in Visual Studio, a name that is not open is an invalid argument</summary>
 		public TextFile Item(object index)
 		{
-			return _documents.Find(d => d.FullName == (string)index);
+			TextFile	doc	=	_documents.Find(d => d.FullName == (string)index);
+			if(null == doc)
+				throw new ArgumentException("The parameter is incorrect.");
+			return doc;
 		}
 		#endregion
 
@@ -120,6 +124,8 @@ namespace VisualStudio
 			}
 			else if(OPEN_FILE == name)
 				Open(args[0]);
+			else if(CLOSE_FILE == name)
+				ActiveDocument.Close(vsSaveChanges.vsSaveChangesPrompt);
 			else
 				command.Execute(delegate { Navigate(args); });
 		}
@@ -140,7 +146,7 @@ namespace VisualStudio
 		/// <summary>Opens the document, or activates it if it is open</summary>
 		void Open(string path)
 		{
-			TextFile	doc	=	Item(path);
+			TextFile	doc	=	_documents.Find(d => d.FullName == path);
 			if(null == doc)
 				new TextFile(path, _documents);
 			else

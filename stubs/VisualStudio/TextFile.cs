@@ -1,13 +1,18 @@
-// Part of the stand-in for Visual Studio, which cannot run here: an open text document with its cursor,
-// answering the EnvDTE Document, TextDocument, TextSelection and TextPoint members that the add-in calls.
+// Part of the stand-in for Visual Studio, which cannot run here: an open document with its cursor (a .resx one opens
+// in the resource designer, which has no text), answering the EnvDTE Document, TextDocument, TextSelection and
+// TextPoint members that the add-in calls.
+using System;
 using System.Collections.Generic;
 using EnvDTE;
 
 namespace VisualStudio
 {
-	/// <summary>An open text document and the cursor in it</summary>
+	/// <summary>An open document and the cursor in it</summary>
 	public class TextFile
 	{
+		/// The kind of document that opens in a designer
+		const string	DESIGNER_EXTENSION	=	".resx";
+
 		/// The open documents, the active one last
 		readonly List<TextFile>	_openDocuments;
 
@@ -27,10 +32,15 @@ namespace VisualStudio
 		public int Line { get; private set; }
 		public int DisplayColumn { get; private set; }
 
-		/// <summary>The text document and the selection are the document itself</summary>
+		/// <summary>A failure that the document's automation object raises, as a COM object can; set only by tests</summary>
+		public Exception Failure { get; set; }
+
+		/// <summary>The text document and the selection are the document itself; a designer has no text document</summary>
 		public object Object(string modelKind)
 		{
-			return Adapter.As<TextDocument>(this);
+			if(null != Failure)
+				throw Failure;
+			return FullName.EndsWith(DESIGNER_EXTENSION) ? null : Adapter.As<TextDocument>(this);
 		}
 
 		public object Selection

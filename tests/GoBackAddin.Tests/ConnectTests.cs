@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using CodeProject.VsNetAddins.GoBackAddin;
 using EnvDTE;
@@ -17,6 +18,7 @@ namespace GoBackAddin.Tests
 		const string	A			=	@"C:\Shop\A.cs";
 		const string	B			=	@"C:\Shop\B.cs";
 		const string	C			=	@"C:\Shop\C.cs";
+		const string	RESX		=	@"C:\Shop\Strings.resx";
 
 		readonly StringWriter	_out	=	new StringWriter();
 		readonly Host			_host;
@@ -27,7 +29,7 @@ namespace GoBackAddin.Tests
 			_host.Load();
 		}
 
-		/// <summary>Runs the lines and gives what the last one printed</summary>
+		/// <summary>Runs the lines and gives what the last one printed (with none, what the last command printed)</summary>
 		string Run(params string[] lines)
 		{
 			foreach(string line in lines)
@@ -123,7 +125,7 @@ namespace GoBackAddin.Tests
 			RecordFourPlaces();
 			List<string>	rows	=	Choose(d => Pick(d, 2));
 			Assert.Equal(new[] { "4 " + C + " 20", "3 " + C + " 7", "2 " + B + " 5", "1 " + A + " 1" }, rows);
-			Assert.Equal(B + " [5:1] (2 open)", Run(""));
+			Assert.Equal(B + " [5:1] (2 open)", Run());
 			Assert.Equal(A + " [1:1] (1 open)", Run(PREVIOUS));
 		}
 
@@ -132,7 +134,7 @@ namespace GoBackAddin.Tests
 		{
 			RecordFourPlaces();
 			Choose(d => { ((CheckBox)d.Controls["CloseDocuments"]).Checked = false; Pick(d, 2); });
-			Assert.Equal(B + " [5:1] (3 open)", Run(""));
+			Assert.Equal(B + " [5:1] (3 open)", Run());
 		}
 
 		[Fact]
@@ -151,7 +153,7 @@ namespace GoBackAddin.Tests
 			Assert.StartsWith(NotAvailable(CHOOSE), Run(CHOOSE));
 			Run("Edit.GoTo 20");
 			Assert.Equal(2, Choose(d => Click(d, "Cancel")).Count);
-			Assert.Equal(A + " [20:1] (1 open)", Run(""));
+			Assert.Equal(A + " [20:1] (1 open)", Run());
 			Assert.Equal(A + " [10:1] (1 open)", Run(PREVIOUS));
 		}
 
@@ -181,12 +183,30 @@ namespace GoBackAddin.Tests
 		public void ErrorInAHookGoesToTheOutputPane()
 		{
 			Run("File.OpenFile " + A);
-			Command	findNext	=	_host.DTE.Commands.Item("Edit.FindNext", -1);
-			_host.DTE.Events.get_CommandEvents(findNext.Guid, findNext.ID).BeforeExecute	+=
-				(string guid, int id, object customIn, object customOut, ref bool cancelDefault) => _host.DTE.ActiveDocument.Close(vsSaveChanges.vsSaveChangesNo);
+			_host.ActiveDocument.Failure	=	new COMException("The object invoked has disconnected from its clients.");
 			string	output	=	Run("Edit.FindNext");
-			Assert.StartsWith("[GoBack Add-in] System.NullReferenceException", output);
-			Assert.EndsWith("(no document) (0 open)", output);
+			Assert.StartsWith("[GoBack Add-in] System.Runtime.InteropServices.COMException", output);
+			Assert.EndsWith(A + " [1:1] (1 open)", output);
+		}
+
+		[Fact]
+		public void ADesignerHasNoPlaceToRecord()
+		{
+			Run("File.OpenFile " + A);
+			Assert.Equal(RESX + " [1:1] (2 open)", Run("Edit.GoToDefinition " + RESX + " 1"));
+			Assert.Equal(A + " [5:1] (2 open)", Run("Edit.GoToDefinition " + A + " 5"));
+			Assert.StartsWith(NotAvailable(PREVIOUS), Run(PREVIOUS));
+		}
+
+		[Fact]
+		public void GoingBackPastDocumentsTheUserClosed()
+		{
+			RecordFourPlaces();
+			Run("File.Close");
+			Choose(d => Pick(d, 2));
+			Assert.Equal(B + " [5:1] (2 open)", Run());
+			Run("File.OpenFile " + A, "File.Close");
+			Assert.Equal("(no document) (0 open)", Run(PREVIOUS));
 		}
 	}
 }

@@ -299,13 +299,13 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 			//	then close that document.
 			if( closeDocument && 0 < position.OpenedDocumentName.Length )
 			{
-				Document closeDoc	=	_vsNet.Documents.Item( position.OpenedDocumentName );
+				Document closeDoc	=	_pm.GetOpenDocument( position.OpenedDocumentName );
 				if( null != closeDoc && closeDoc.Saved )
 					closeDoc.Close( vsSaveChanges.vsSaveChangesPrompt );
 			}
 
 			// Activate the desired document and move there if are still valid
-			Document doc = _vsNet.Documents.Item(position.DocumentName);
+			Document doc = _pm.GetOpenDocument(position.DocumentName);
 			if(null != doc)
 			{
 				doc.Activate();

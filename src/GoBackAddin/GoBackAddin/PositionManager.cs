@@ -58,7 +58,7 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 			get
 			{
 				DocumentPosition	cached	=	GetCurrentPosition();
-				return ( null != _position && ( 0 != string.Compare( _position.DocumentName, cached.DocumentName)  || _position.LineNumber != cached.LineNumber ) );
+				return ( null != _position && null != cached && ( 0 != string.Compare( _position.DocumentName, cached.DocumentName)  || _position.LineNumber != cached.LineNumber ) );
 			}
 		}
 		
@@ -106,6 +106,24 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 			_positionStack.Clear();
 		}
 
+		/// <summary>Gets the open document of the given name</summary>
+		/// <param name="documentName">Full path name of the document</param>
+		/// <returns>The document, or null when it is not open</returns>
+		public Document GetOpenDocument(string documentName)
+		{
+			Document	doc	=	null;
+			try
+			{
+				doc	=	_vsNet.Documents.Item( documentName );
+			}
+			catch( ArgumentException )
+			{
+				// The collection throws for a document that is not open
+			}
+
+			return doc;
+		}
+
 		/// <summary>Removes the recorded positions from the stack down to and including the specified position</summary>
 		/// <param term='desiredPosition'>The DocumentPosition object to remove down to</param>
 		/// <param term='closeDocuments'>Determines whether the unmodified documents opened at the removed positions are closed</param>
@@ -118,7 +136,7 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 
 				if( closeDocuments && 0 < curPos.OpenedDocumentName.Length )
 				{
-					Document d	=	_vsNet.Documents.Item( curPos.OpenedDocumentName );
+					Document d	=	GetOpenDocument( curPos.OpenedDocumentName );
 					if( null != d && d.Saved )
 						d.Close( vsSaveChanges.vsSaveChangesPrompt );
 				}
@@ -172,10 +190,11 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 		{
 			DocumentPosition	result	=	null;
 			Document	doc	=	_vsNet.ActiveDocument;
+			TextDocument	td	=	null == doc ? null : (TextDocument)doc.Object( "TextDocument" );
 			
-			if( null != doc )
+			// A document open in a designer has no text document
+			if( null != td )
 			{
-				TextDocument	td	=	(TextDocument)doc.Object( "TextDocument" );
 				TextSelection	ts	=	td.Selection;
 				
 				result	=	new DocumentPosition( doc.FullName, ts.TopPoint.Line, ts.TopPoint.DisplayColumn);
