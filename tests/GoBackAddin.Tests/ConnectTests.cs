@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using CodeProject.VsNetAddins.GoBackAddin;
-using EnvDTE;
 using VisualStudio;
 using Xunit;
 
