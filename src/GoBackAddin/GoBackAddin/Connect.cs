@@ -275,7 +275,7 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 		/// <summary>Creates a pane with the given name in the output window.</summary>
 		EnvDTE.OutputWindowPane CreateOutputWindow(string name)
 		{
-			Window w = _vsNet.Windows.Item("{34E76E81-EE4A-11D0-AE2E-00A0C90FFFC3}");
+			Window w = _vsNet.Windows.Item(Constants.vsWindowKindOutput);
 			OutputWindow ow = (OutputWindow)w.Object;
 			OutputWindowPane owp = ow.OutputWindowPanes.Add(name);
 			return owp;
