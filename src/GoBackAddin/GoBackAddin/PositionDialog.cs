@@ -188,7 +188,7 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 			ListView.SelectedListViewItemCollection	slic	=	LocationsListView.SelectedItems;
 			
 			ListViewItem	lvi	=	slic[0];
-			int				idx	=	int.Parse( lvi.SubItems[0].Text );
+			int				idx	=	int.Parse( lvi.SubItems[COLUMN_INDEX].Text );
 			int				pos	=	_positions.Length - idx;
 			_selectedPosition	=	(DocumentPosition)_positions[pos];
 			
