@@ -16,7 +16,7 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 	/// </summary>
 	/// <seealso class='IDTExtensibility2' />
 	[GuidAttribute("1BB94755-33D1-46D0-BEB2-66B352070A3E"), ProgId("GoBackAddin.Connect")]
-	public partial class Connect : Extensibility.IDTExtensibility2, IDTCommandTarget
+	public class Connect : Extensibility.IDTExtensibility2, IDTCommandTarget
 	{
 		//---------------------------------------------------------------------
 		#region Constructor
@@ -133,17 +133,17 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 				if( COMMAND_PREVIOUS_LOCATION == commandName )
 				{
 					if(_pm != null && _pm.CanGoToPreviousPosition)
-						status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+						status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 					else
-						status = (vsCommandStatus)vsCommandStatus.vsCommandStatusSupported;
+						status = vsCommandStatus.vsCommandStatusSupported;
 				}
 
 				if( COMMAND_CHOOSE_LOCATION == commandName )
 				{
 					if(_pm != null && _pm.CanJumpToPosition)
-						status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+						status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 					else
-						status = (vsCommandStatus)vsCommandStatus.vsCommandStatusSupported;
+						status = vsCommandStatus.vsCommandStatusSupported;
 				}
 			}
 		}
@@ -277,8 +277,7 @@ namespace CodeProject.VsNetAddins.GoBackAddin
 		{
 			Window w = _vsNet.Windows.Item(Constants.vsWindowKindOutput);
 			OutputWindow ow = (OutputWindow)w.Object;
-			OutputWindowPane owp = ow.OutputWindowPanes.Add(name);
-			return owp;
+			return ow.OutputWindowPanes.Add(name);
 		}
 
 		/// <summary>Displays a message in the AddIn's output window</summary>
